@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Pdf_test.ashx.cs" Class="Stavebni_Denik.Pdf_test" %>

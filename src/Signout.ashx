@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Signout.ashx.cs" Class="Stavebni_Denik.Signout" %>
