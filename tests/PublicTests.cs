@@ -1,0 +1,62 @@
+using Xunit;
+
+namespace Stavebni_Denik.Tests;
+
+public class PublicTests
+{
+    [Theory]
+    [InlineData("/", "Úvod - Stavební Deník")]
+    [InlineData("/About.aspx", "O aplikaci - Stavební Deník")]
+    public void PageOpensThroughTheMasterWithMenuAndSignInLink(string path, string title)
+    {
+        var browser = new Browser();
+        browser.Get(path);
+        Assert.Contains(title, browser.Text);
+        Assert.Matches("<li class=\"active\"><a href=\"" + path.ToLower(), browser.Html);
+        Assert.Contains("<a href=\"/logon.aspx\">", browser.Html);
+    }
+
+    [Fact]
+    public void LogInWithEmptyFieldsIsRefused()
+    {
+        var browser = new Browser();
+        browser.LogIn("", "");
+        Assert.Contains("Nezadané uživatelské jméno nebo heslo.", browser.Text);
+    }
+
+    [Fact]
+    public void LocalAdminLogsInAndSignsOut()
+    {
+        var browser = new Browser();
+        browser.LogIn("admin", "admin");
+        Assert.Equal("/dashboard/diaries.aspx", browser.Url.AbsolutePath);
+        Assert.Single(browser.Cookies.GetCookies(new Uri(Browser.Site)), c => c.Name == ".MONOAUTH");
+        browser.Get("/");
+        Assert.Contains("Administrátor", browser.Text);
+        Assert.Contains("href=\"/signout.ashx\"", browser.Html);
+
+        browser.Get("/signout.ashx");
+        Assert.Equal("/", browser.Url.AbsolutePath);
+        Assert.DoesNotContain(browser.Cookies.GetCookies(new Uri(Browser.Site)), c => c.Name == ".MONOAUTH");
+        Assert.Contains("přihlásit se", browser.Text);
+    }
+
+    [Fact]
+    public void SamplePdfHoldsTheDiaryName()
+    {
+        var browser = new Browser();
+        browser.Get("/Pdf_test.ashx");
+        Assert.Equal("application/pdf", browser.Response.Content.Headers.ContentType.MediaType);
+        Assert.StartsWith("%PDF", browser.Html);
+        Assert.Contains("Novostavba", browser.Html);
+    }
+
+    [Fact]
+    public void AnonymousDashboardRequestGoesToTheLoginPage()
+    {
+        var browser = new Browser();
+        browser.Get("/dashboard/diaries.aspx");
+        Assert.Equal("/logon.aspx", browser.Url.AbsolutePath);
+        Assert.Contains("ReturnUrl=%2fdashboard%2fdiaries.aspx", browser.Url.Query);
+    }
+}
