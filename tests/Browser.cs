@@ -34,7 +34,9 @@ public class Browser
     public string Post(string button, Dictionary<string, string> values = null, Dictionary<string, (string name, byte[] data)> files = null, string target = null, string argument = "")
     {
         var fields = FormFields();
-        foreach (var (id, value) in values ?? new()) fields[FullName(id)] = value;
+        // a null value leaves the control out, as an unchecked box is
+        foreach (var (id, value) in values ?? new())
+            if (value == null) fields.Remove(FullName(id)); else fields[FullName(id)] = value;
         string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
         if (button != null)
         {
@@ -107,6 +109,27 @@ public class Browser
             fields[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(option.Groups[1].Value);
         }
         return fields;
+    }
+
+    static int accounts;
+
+    /// <summary>Fills in and sends the registration form; the fields not given get good values.</summary>
+    public string Register(string email, string password = "heslo123", Dictionary<string, string> values = null)
+    {
+        Get("/Registration.aspx");
+        var form = new Dictionary<string, string> { ["FirstName"] = "Jan", ["LastName"] = "Novák", ["Email"] = email, ["Password1"] = password, ["Password2"] = password, ["PrivacyCheckBox"] = "on" };
+        foreach (var (id, value) in values ?? new()) form[id] = value;
+        return Post("SubmitRegistration", form);
+    }
+
+    /// <summary>Registers a new account, confirms it from its e-mail and signs in; returns its e-mail.</summary>
+    public string SignUp(string firstName = "Jan", string lastName = "Novák", string password = "heslo123")
+    {
+        string email = $"ucet{Environment.ProcessId}x{Interlocked.Increment(ref accounts)}@example.cz";
+        Register(email, password, new() { ["FirstName"] = firstName, ["LastName"] = lastName });
+        Get(Mail.ConfirmationLink(email));
+        LogIn(email, password);
+        return email;
     }
 
     /// <summary>Signs in on the login page with the given e-mail (or admin) and password.</summary>
