@@ -311,11 +311,6 @@ namespace Stavebni_Denik
                                             isViewOnly = true;
                                             return diary_id;
                                         }
-                                        else
-                                        {
-                                            isViewOnly = true;
-                                            HttpContext.Current.Response.Redirect(redirectUrl);
-                                        }
                                     }                                    
                                 }
                             }

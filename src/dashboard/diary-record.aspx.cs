@@ -71,9 +71,9 @@ namespace Stavebni_Denik.dashboard {
                     certificateBytes = reader.ReadBytes(DiaryCertificate.PostedFile.ContentLength);
                 }
 
-                X509Certificate2 certificate = new X509Certificate2();
+                X509Certificate2 certificate;
                 try {
-                    certificate.Import(certificateBytes, DiaryCertificatePass.Text, X509KeyStorageFlags.PersistKeySet);
+                    certificate = new X509Certificate2(certificateBytes, DiaryCertificatePass.Text, X509KeyStorageFlags.PersistKeySet);
                 } catch(CryptographicException ex) {
                     Message.Text = string.Format("Nepodařilo se načíst váš certifikát. <em>{0}</em>", ex.Message);
                     Message.Type = Message.TypeOption.Alert;

@@ -1,0 +1,263 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Stavebni_Denik.Tests;
+
+/// <summary>Signed records, stamps and sharing a diary (diary-record, diary-stamps, diary-views, diary-views-add, views).</summary>
+public class RecordTests
+{
+    const string Pass = "tajne-heslo";
+    static readonly DateTime Today = DateTime.Today;
+
+    /// <summary>A .pfx (password Pass) with a self-signed RSA certificate valid from..to days from now; without the key when withKey is false.</summary>
+    static byte[] Pfx(string name, int from = -1, int to = 365, bool withKey = true, RSA rsa = null)
+    {
+        var request = new CertificateRequest("CN=" + name, rsa ?? RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var cert = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(from), DateTimeOffset.Now.AddDays(to));
+        var saved = withKey ? cert : X509CertificateLoader.LoadCertificate(cert.RawData);
+        return saved.Export(X509ContentType.Pfx, Pass);
+    }
+
+    /// <summary>Clicks a day on the calendar of the current page (its links post back the days since 1 Jan 2000).</summary>
+    static void PickDay(Browser b, string calendar, DateTime day)
+    {
+        string target = Regex.Match(b.Html, @"__doPostBack\('([^']*\$" + calendar + ")'").Groups[1].Value;
+        b.Post(null, target: target, argument: (day - new DateTime(2000, 1, 1)).Days.ToString());
+    }
+
+    /// <summary>Fills the record form: text, the day (if any), the certificate (if any) and its password.</summary>
+    static void AddRecord(Browser b, int diary, string text, DateTime? day, byte[] pfx, string pass = Pass)
+    {
+        b.Get($"/dashboard/diary-record.aspx?id={diary}");
+        if (day != null) PickDay(b, "DiaryDate", day.Value);
+        b.Post("SubmitDiaryRecord", new() { ["DiaryRecord"] = text, ["DiaryCertificatePass"] = pass },
+            pfx == null ? null : new() { ["DiaryCertificate$InputFile"] = ("podpis.pfx", pfx) });
+    }
+
+    /// <summary>Sends the stamp form with a file of the given content type, as a browser does (Browser.Post sends every file as octet-stream).</summary>
+    static void UploadStamp(Browser b, string fileName, string type, byte[] data)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in b.FormFields()) form.Add(new StringContent(value), name);
+        form.Add(new StringContent("Nahrát"), b.FullName("SubmitFile"));
+        var file = new ByteArrayContent(data);
+        file.Headers.ContentType = new MediaTypeHeaderValue(type);
+        form.Add(file, b.FullName("UploadFile$InputFile"), fileName);
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = b.Cookies });
+        b.Response = http.PostAsync(b.Url, form).Result;
+        b.Url = b.Response.RequestMessage.RequestUri;
+        b.Html = b.Response.Content.ReadAsStringAsync().Result;
+    }
+
+    static void Follow(Browser b, string hrefPattern) =>
+        b.Get(WebUtility.HtmlDecode(Regex.Match(b.Html, "href=\"([^\"]*" + hrefPattern + "[^\"]*)\"").Groups[1].Value));
+
+    static string Unique(string name) => name + string.Concat(Enumerable.Range(0, 8).Select(_ => (char)('a' + Random.Shared.Next(26))));
+
+    /// <summary>The owner searches the name on the add-view page and clicks "Přidat"; returns the user's id.</summary>
+    static int AddView(Browser owner, int diary, string name)
+    {
+        owner.Get($"/dashboard/diary-views-add.aspx?id={diary}");
+        owner.Post("SearchSubmit", new() { ["SearchQuery"] = name });
+        int user = int.Parse(Regex.Match(owner.Html, @"diary-views-add\.aspx\?id=\d+&(?:amp;)?user=(\d+)").Groups[1].Value);
+        Follow(owner, "user=" + user + "(?=\")");
+        return user;
+    }
+
+    [Fact]
+    public void SignedRecordShowsOnTheDiaryPageWithItsSignature()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Rodinný dům Lipová");
+        using var rsa = RSA.Create(2048);
+        var modulus = Convert.ToBase64String(rsa.ExportParameters(false).Modulus);
+
+        AddRecord(b, diary, "Betonáž základových pasů, počasí jasno.", Today, Pfx("Ing. Petr Svoboda", rsa: rsa));
+        Assert.Contains("Záznam do stavebního deníku byl vložen.", b.Text);
+
+        b.Get($"/dashboard/diary.aspx?id={diary}");
+        Assert.Contains("Betonáž základových pasů, počasí jasno.", b.Text);
+        Assert.Contains("Podepsal Ing. Petr Svoboda", b.Text);
+        Assert.Contains("Digitální podpis je v pořádku", b.Text);
+        Assert.Contains("<Modulus>" + modulus + "</Modulus>", b.Text);
+    }
+
+    [Fact]
+    public void EachRecordRuleAnswersItsMessageAndStoresNothing()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Garáž u domu");
+        var good = Pfx("Jan Novák");
+        var steps = new (string text, DateTime? day, byte[] pfx, string pass, string message)[]
+        {
+            (" ", Today, good, Pass, "Nevyplněn záznam o stavbě."),
+            ("Výkop", null, good, Pass, "Nevybráno datum."),
+            ("Výkop", Today, null, Pass, "Nevybrán certifikát k digitálnímu podpisu."),
+            ("Výkop", Today, good, "", "Nezadáno heslo k privátnímu klíči."),
+            ("Výkop", Today.AddDays(1), good, Pass, "Nelze vložit záznam s budoucím datem."),
+            ("Výkop", Today, good, "spatne-heslo", "Nepodařilo se načíst váš certifikát."),
+            ("Výkop", Today, Pfx("Jan Novák", withKey: false), Pass, "Certifikát neobsahuje soukromý klíč."),
+            ("Výkop", Today, Pfx("Jan Novák", from: 1, to: 30), Pass, "Cerfitikát je platný od"),
+            ("Výkop", Today, Pfx("Jan Novák", from: -30, to: -1), Pass, "Certifikát je platný do"),
+            ("Zásyp", Today, good, Pass, "Záznam do stavebního deníku byl vložen."),
+            ("Výkop", Today.AddDays(-1), good, Pass, "Nelze vložit záznam před existující záznam."),
+        };
+        foreach (var (text, day, pfx, pass, message) in steps)
+        {
+            AddRecord(b, diary, text, day, pfx, pass);
+            Assert.Contains(message, b.Text);
+        }
+
+        b.Get($"/dashboard/diary.aspx?id={diary}");
+        Assert.Single(Regex.Matches(b.Html, "class=\"timeline-item\""));
+        Assert.DoesNotContain("Výkop", b.Text);
+    }
+
+    [Fact]
+    public void CalendarDayShowsOnlyThatDaysRecordsAndResetShowsTheLatest()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Přístavba dílny");
+        var pfx = Pfx("Jan Novák");
+        AddRecord(b, diary, "Vytyčení stavby", Today.AddDays(-1), pfx);
+        AddRecord(b, diary, "Bednění stropu", Today, pfx);
+
+        b.Get($"/dashboard/diary.aspx?id={diary}");
+        PickDay(b, "DiaryCalendar", Today.AddDays(-1));
+        Assert.Contains("Vytyčení stavby", b.Text);
+        Assert.DoesNotContain("Bednění stropu", b.Text);
+
+        PickDay(b, "DiaryCalendar", Today.AddDays(1));
+        Assert.Contains("Vybranému datu neodpovídají žádné záznamy.", b.Text);
+        Assert.DoesNotContain("Vytyčení stavby", b.Text);
+
+        b.Post("ResetCalendar");
+        Assert.Contains("Vytyčení stavby", b.Text);
+        Assert.Contains("Bednění stropu", b.Text);
+    }
+
+    static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+    [Fact]
+    public void StampIsUploadedListedAndDeleted()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Kancelářská budova");
+        b.Get($"/dashboard/diary-stamps.aspx?id={diary}");
+        Assert.Contains("Žádné nahrané soubory.", b.Text);
+
+        UploadStamp(b, "razitko.png", "image/png", Png);
+        Assert.Contains("Soubor byl nahrán.", b.Text);
+        Assert.Contains("razitko.png", b.Text);
+        Assert.Contains($"<img src=\"data:image/png;base64,{Convert.ToBase64String(Png)}\" alt=\"razitko.png\" />", b.Html);
+
+        Follow(b, "delete=");
+        Assert.Equal($"/dashboard/diary-stamps.aspx?id={diary}", b.Url.PathAndQuery);
+        Assert.Contains("Žádné nahrané soubory.", b.Text);
+    }
+
+    [Fact]
+    public void StampThatIsNotAnImageOrOneMegabyteIsRefused()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Rekonstrukce školy");
+        b.Get($"/dashboard/diary-stamps.aspx?id={diary}");
+
+        UploadStamp(b, "razitko.gif", "image/gif", Png);
+        Assert.Contains("Je vyžadován obrázek JPEG, PNG nebo BMP.", b.Text);
+        UploadStamp(b, "velke.png", "image/png", new byte[1_000_000]);
+        Assert.Contains("Soubor je příliš velký.", b.Text);
+        Assert.Contains("Žádné nahrané soubory.", b.Text);
+    }
+
+    [Fact]
+    public void OwnerFindsAUserGivesTheViewAndRemovesIt()
+    {
+        string last = Unique("Dvořák");
+        new Browser().SignUp("Eva", last);
+        var owner = new Browser();
+        owner.SignUp();
+        int diary = DiaryTests.CreateDiary(owner, "Sklad nářadí");
+
+        owner.Get($"/dashboard/diary-views.aspx?id={diary}");
+        Assert.Contains("Žádné náhledy do deníku.", owner.Text);
+        Follow(owner, "diary-views-add.aspx");
+        owner.Post("SearchSubmit", new() { ["SearchQuery"] = "Eva " + last });
+        Assert.Contains($"Eva {last} Přidat", owner.Text);
+
+        Follow(owner, "user=");
+        Assert.Equal("/dashboard/diary-views.aspx", owner.Url.AbsolutePath);
+        Assert.Contains($"Eva {last} Odebrat", owner.Text);
+
+        Follow(owner, "user=");
+        Assert.Contains("Žádné náhledy do deníku.", owner.Text);
+        Assert.DoesNotContain(last, owner.Text);
+    }
+
+    [Fact]
+    public void OwnerAndUnknownUserCannotBeGivenTheView()
+    {
+        string ownerLast = Unique("Veselý");
+        var owner = new Browser();
+        owner.SignUp("Karel", ownerLast);
+        int diary = DiaryTests.CreateDiary(owner, "Chodník");
+        var other = new Browser();
+        other.SignUp();
+        int ownerId = AddView(other, DiaryTests.CreateDiary(other, "Plot"), ownerLast);
+
+        owner.Get($"/dashboard/diary-views-add.aspx?id={diary}");
+        owner.Post("SearchSubmit", new() { ["SearchQuery"] = ownerLast });
+        Assert.Contains("Nic nanelezeno.", owner.Text);
+        foreach (int user in new[] { ownerId, int.MaxValue })
+        {
+            owner.Get($"/dashboard/diary-views-add.aspx?id={diary}&user={user}");
+            Assert.Equal("/dashboard/diaries.aspx", owner.Url.AbsolutePath);
+        }
+        owner.Get($"/dashboard/diary-views.aspx?id={diary}");
+        Assert.Contains("Žádné náhledy do deníku.", owner.Text);
+    }
+
+    [Fact]
+    public void ViewersOpenTheSharedDiaryReadOnlyUntilItIsClosed()
+    {
+        string[] names = { Unique("Horák"), Unique("Marek") };
+        var viewers = names.Select(n => { var v = new Browser(); v.SignUp("Ota", n); return v; }).ToArray();
+        var stranger = new Browser();
+        stranger.SignUp();
+        var owner = new Browser();
+        owner.SignUp();
+        string diaryName = Unique("Bytový dům ");
+        int diary = DiaryTests.CreateDiary(owner, diaryName);
+        foreach (var n in names) AddView(owner, diary, n);
+
+        const string editing = "edit_diary|add-document|add-participant|diary-record|diary-stamps|diary-views|close-diary|delete=";
+        owner.Get($"/dashboard/diary.aspx?id={diary}");
+        Assert.Matches(editing, owner.Html);
+        foreach (var viewer in viewers)   // the second viewer too (it used to be sent away)
+        {
+            viewer.Get("/dashboard/views.aspx");
+            Assert.Contains(diaryName, viewer.Text);
+            Follow(viewer, $"diary\\.aspx\\?id={diary}(?=\")");
+            Assert.Equal($"/dashboard/diary.aspx?id={diary}", viewer.Url.PathAndQuery);
+            Assert.Contains(diaryName, viewer.Text);
+            Assert.DoesNotMatch(editing, viewer.Html);
+        }
+
+        stranger.Get($"/dashboard/diary.aspx?id={diary}");
+        Assert.Equal("/dashboard/diaries.aspx", stranger.Url.AbsolutePath);
+
+        owner.Get($"/dashboard/close-diary.aspx?id={diary}");
+        owner.Post("CloseDiarySubmit", new() { ["CloseDiaryPassword"] = "heslo123" });
+        viewers[0].Get("/dashboard/views.aspx");
+        Assert.DoesNotContain(diaryName, viewers[0].Text);
+    }
+}
