@@ -31,7 +31,7 @@ public class Browser
     public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(Site), path)));
 
     /// <summary>Posts the form as the button (or, with target, a __doPostBack call) would.</summary>
-    public string Post(string button, Dictionary<string, string> values = null, Dictionary<string, (string name, byte[] data)> files = null, string target = null, string argument = "")
+    public string Post(string button, Dictionary<string, string> values = null, Dictionary<string, (string name, string type, byte[] data)> files = null, string target = null, string argument = "")
     {
         var fields = FormFields();
         // a null value leaves the control out, as an unchecked box is
@@ -44,7 +44,7 @@ public class Browser
             var tag = Regex.Match(Html, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*>").Value;
             fields[name] = WebUtility.HtmlDecode(Regex.Match(tag, "value=\"([^\"]*)\"").Groups[1].Value);
             // a button with PostBackUrl sends the form to that page (cross-page posting)
-            var crossPage = Regex.Match(WebUtility.HtmlDecode(tag), "WebForm_PostBackOptions\\(\"[^\"]*\", \"[^\"]*\", \\w+, \"[^\"]*\", \"([^\"]+)\"");
+            var crossPage = Regex.Match(WebUtility.HtmlDecode(tag), "WebForm_DoPostback\\(\"[^\"]*\",\"[^\"]*\",\"([^\"]+)\"");
             if (crossPage.Success) action = crossPage.Groups[1].Value;
         }
         if (target != null)
@@ -62,7 +62,7 @@ public class Browser
             foreach (var (id, file) in files)
             {
                 var part = new ByteArrayContent(file.data);
-                part.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                part.Headers.ContentType = new MediaTypeHeaderValue(file.type);
                 multipart.Add(part, FullName(id), file.name);
             }
             content = multipart;

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Stavebni_Denik.Tests;
@@ -25,12 +26,14 @@ public class PublicTests
     }
 
     [Fact]
-    public void LocalAdminLogsInAndSignsOut()
+    public void LocalAdminLogsInSeesNoDiariesAndSignsOut()
     {
         var browser = new Browser();
         browser.LogIn("admin", "admin");
         Assert.Equal("/dashboard/diaries.aspx", browser.Url.AbsolutePath);
         Assert.Single(browser.Cookies.GetCookies(new Uri(Browser.Site)), c => c.Name == ".MONOAUTH");
+        // both lists come from the page's own queries through SqlClient and the SQL Server stand-in
+        Assert.Equal(2, Regex.Matches(browser.Text, "Žádné stavební deníky\\.").Count);
         browser.Get("/");
         Assert.Contains("Administrátor", browser.Text);
         Assert.Contains("href=\"/signout.ashx\"", browser.Html);

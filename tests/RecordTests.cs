@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
@@ -35,22 +34,7 @@ public class RecordTests
         b.Get($"/dashboard/diary-record.aspx?id={diary}");
         if (day != null) PickDay(b, "DiaryDate", day.Value);
         b.Post("SubmitDiaryRecord", new() { ["DiaryRecord"] = text, ["DiaryCertificatePass"] = pass },
-            pfx == null ? null : new() { ["DiaryCertificate$InputFile"] = ("podpis.pfx", pfx) });
-    }
-
-    /// <summary>Sends the stamp form with a file of the given content type, as a browser does (Browser.Post sends every file as octet-stream).</summary>
-    static void UploadStamp(Browser b, string fileName, string type, byte[] data)
-    {
-        var form = new MultipartFormDataContent();
-        foreach (var (name, value) in b.FormFields()) form.Add(new StringContent(value), name);
-        form.Add(new StringContent("Nahrát"), b.FullName("SubmitFile"));
-        var file = new ByteArrayContent(data);
-        file.Headers.ContentType = new MediaTypeHeaderValue(type);
-        form.Add(file, b.FullName("UploadFile$InputFile"), fileName);
-        using var http = new HttpClient(new HttpClientHandler { CookieContainer = b.Cookies });
-        b.Response = http.PostAsync(b.Url, form).Result;
-        b.Url = b.Response.RequestMessage.RequestUri;
-        b.Html = b.Response.Content.ReadAsStringAsync().Result;
+            pfx == null ? null : new() { ["DiaryCertificate$InputFile"] = ("podpis.pfx", "application/x-pkcs12", pfx) });
     }
 
     static void Follow(Browser b, string hrefPattern) =>
@@ -154,7 +138,7 @@ public class RecordTests
         b.Get($"/dashboard/diary-stamps.aspx?id={diary}");
         Assert.Contains("Žádné nahrané soubory.", b.Text);
 
-        UploadStamp(b, "razitko.png", "image/png", Png);
+        b.Post("SubmitFile", files: new() { ["UploadFile$InputFile"] = ("razitko.png", "image/png", Png) });
         Assert.Contains("Soubor byl nahrán.", b.Text);
         Assert.Contains("razitko.png", b.Text);
         Assert.Contains($"<img src=\"data:image/png;base64,{Convert.ToBase64String(Png)}\" alt=\"razitko.png\" />", b.Html);
@@ -172,9 +156,9 @@ public class RecordTests
         int diary = DiaryTests.CreateDiary(b, "Rekonstrukce školy");
         b.Get($"/dashboard/diary-stamps.aspx?id={diary}");
 
-        UploadStamp(b, "razitko.gif", "image/gif", Png);
+        b.Post("SubmitFile", files: new() { ["UploadFile$InputFile"] = ("razitko.gif", "image/gif", Png) });
         Assert.Contains("Je vyžadován obrázek JPEG, PNG nebo BMP.", b.Text);
-        UploadStamp(b, "velke.png", "image/png", new byte[1_000_000]);
+        b.Post("SubmitFile", files: new() { ["UploadFile$InputFile"] = ("velke.png", "image/png", new byte[1_000_000]) });
         Assert.Contains("Soubor je příliš velký.", b.Text);
         Assert.Contains("Žádné nahrané soubory.", b.Text);
     }

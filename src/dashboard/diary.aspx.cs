@@ -632,7 +632,7 @@ namespace Stavebni_Denik.dashboard
             {
                 if (!isViewOnly)
                 {
-                    return string.Format("<a class=\"button\" href=\"/dashboard/edit-diary.aspx?id={0}&item={1}\"><i class=\"fa fa-pencil fa-lg\" ></i>Změnit</a>", pageDiary.ID, detail.ID);
+                    return string.Format("<a class=\"button\" href=\"/dashboard/edit_diary.aspx?id={0}&item={1}\"><i class=\"fa fa-pencil fa-lg\" ></i>Změnit</a>", pageDiary.ID, detail.ID);
                 }
                 else
                 {

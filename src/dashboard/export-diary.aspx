@@ -1,0 +1,6 @@
+<%@ Page Title="Export deníku" Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" CodeBehind="export-diary.aspx.cs" Inherits="Stavebni_Denik.dashboard.export_diary" %>
+<asp:Content ContentPlaceHolderID="BodyPlaceHolder" runat="server">
+    <h1>Export stavebního deníku</h1>
+    <p><a href="/dashboard/diary.aspx?id=<%= pageDiary.ID %>"><%: pageDiary.Name %></a></p>
+    <sd:Message ID="Message" runat="server" />
+</asp:Content>
