@@ -10,5 +10,5 @@
         <label><asp:CheckBox ID="Persist" runat="server" /> Zapamatovat přihlášení</label>
         <asp:Button ID="SubmitLogin" runat="server" Text="Přihlásit se" OnClick="SubmitLogin_Click" />
     </form>
-    <p>Nemáte účet? <a href="/registration.aspx">Zaregistrujte se.</a></p>
+    <p>Nemáte účet? <a href="/Registration.aspx">Zaregistrujte se.</a></p>
 </asp:Content>

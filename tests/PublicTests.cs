@@ -13,8 +13,15 @@ public class PublicTests
         var browser = new Browser();
         browser.Get(path);
         Assert.Contains(title, browser.Text);
-        Assert.Matches("<li class=\"active\"><a href=\"" + path.ToLower(), browser.Html);
+        Assert.Contains("<li class=\"active\"><a href=\"" + path + "\"", browser.Html);
         Assert.Contains("<a href=\"/logon.aspx\">", browser.Html);
+        // every link of the page opens (file names keep their case on this host)
+        foreach (Match link in Regex.Matches(browser.Html, "href=\"(/[^\"]*)\""))
+        {
+            var other = new Browser();
+            other.Get(link.Groups[1].Value);
+            Assert.True(other.Response.IsSuccessStatusCode, link.Groups[1].Value);
+        }
     }
 
     [Fact]
