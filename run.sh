@@ -54,7 +54,8 @@ nginx -c "$STATE/nginx.conf" -e "$STATE/nginx-error.log" > "$STATE/nginx.log" 2>
 pids+=($!)
 wait_for "$STATE/sql.log" listening
 wait_for "$STATE/smtp.log" listening
-until curl -sf -o /dev/null "http://127.0.0.1:$HTTP_PORT/"; do sleep 1; done
+for i in $(seq 120); do curl -sf -o /dev/null "http://127.0.0.1:$HTTP_PORT/" && break; sleep 1; done
+[ "$i" -lt 120 ] || { cat "$STATE/fastcgi.log"; exit 1; }
 
 if [ "$mode" = test ]; then
     SITE_URL="http://127.0.0.1:$HTTP_PORT" MAILDIR="$STATE/smtp/maildir" dotnet test tests
