@@ -4,8 +4,6 @@ namespace Stavebni_Denik.Tests;
 
 public class AccountTests
 {
-    static string NewEmail() => $"novy{Guid.NewGuid():N}"[..20] + "@example.cz";
-
     [Theory]
     [InlineData("PrivacyCheckBox", null, "Není souhlas se zpracováním osobních údajů.")]
     [InlineData("FirstName", " ", "Nevyplněno jméno.")]
@@ -25,7 +23,7 @@ public class AccountTests
         // a one-letter value stands for one just over the 50 characters allowed
         if (value?.Length == 1 && value != " ") value = value.PadRight(51, 'x');
         if (value == "@example.cz") value = new string('x', 40) + value;
-        string email = NewEmail();
+        string email = Browser.NewEmail();
         var browser = new Browser();
         string password = field == "Password1" ? value : "heslo123";
         browser.Register(email, password, new() { [field] = value });
@@ -36,7 +34,7 @@ public class AccountTests
     [Fact]
     public void RegistrationStoresTheAccountAndSendsTheConfirmationLink()
     {
-        string email = NewEmail();
+        string email = Browser.NewEmail();
         var browser = new Browser();
         browser.Register(email);
         Assert.Contains("Byl zaslán potvrzovací email na zadanou emailovou adresu.", browser.Text);
@@ -51,7 +49,7 @@ public class AccountTests
     [Fact]
     public void ConfirmationLinkConfirmsOnceAndRefusesWrongTokenOrAddress()
     {
-        string email = NewEmail();
+        string email = Browser.NewEmail();
         var browser = new Browser();
         browser.Register(email);
         string link = Mail.ConfirmationLink(email);
@@ -69,7 +67,7 @@ public class AccountTests
     [Fact]
     public void LogInWaitsForConfirmationAndChecksThePassword()
     {
-        string email = NewEmail();
+        string email = Browser.NewEmail();
         var browser = new Browser();
         browser.Register(email, "heslo123", new() { ["DegreePrefix"] = "Ing.", ["DegreeAppend"] = "Ph.D." });
         browser.LogIn(email, "heslo123");

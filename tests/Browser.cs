@@ -111,7 +111,8 @@ public class Browser
         return fields;
     }
 
-    static int accounts;
+    /// <summary>An e-mail address that no account has yet.</summary>
+    public static string NewEmail() => $"ucet{Guid.NewGuid():N}"[..20] + "@example.cz";
 
     /// <summary>Fills in and sends the registration form; the fields not given get good values.</summary>
     public string Register(string email, string password = "heslo123", Dictionary<string, string> values = null)
@@ -125,7 +126,7 @@ public class Browser
     /// <summary>Registers a new account, confirms it from its e-mail and signs in; returns its e-mail.</summary>
     public string SignUp(string firstName = "Jan", string lastName = "Novák", string password = "heslo123")
     {
-        string email = $"ucet{Environment.ProcessId}x{Interlocked.Increment(ref accounts)}@example.cz";
+        string email = NewEmail();
         Register(email, password, new() { ["FirstName"] = firstName, ["LastName"] = lastName });
         Get(Mail.ConfirmationLink(email));
         LogIn(email, password);
