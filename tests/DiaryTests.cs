@@ -177,7 +177,7 @@ public class DiaryTests
 
         b.Get("/dashboard/add-document.aspx?id=" + id);
         b.Post("AddDocument", new() { ["Document"] = " " });
-        Assert.Contains("Dokument nyní vyplněn.", b.Text);
+        Assert.Contains("Dokument není vyplněn.", b.Text);
         b.Post("AddDocument", new() { ["Document"] = "Územní rozhodnutí" });
         Assert.Contains("Dokument přidán do deníku.", b.Text);
 

@@ -29,7 +29,7 @@ namespace Stavebni_Denik.dashboard
         {
             if (string.IsNullOrWhiteSpace(Document.Text))
             {
-                Message.Text = "Dokument nyní vyplněn.";
+                Message.Text = "Dokument není vyplněn.";
                 Message.Type = Stavebni_Denik.Controls.Message.TypeOption.Alert;
                 return;
             }
