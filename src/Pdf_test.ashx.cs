@@ -198,7 +198,7 @@ namespace Stavebni_Denik
         /// <summary>
         /// All table cells share 8pt padding and vertical centring.
         /// </summary>
-        private static PdfPCell MyCell(string text, Font font)
+        internal static PdfPCell MyCell(string text, Font font)
         {
             Paragraph paragraphCell = new Paragraph(text, font);
             PdfPCell cell = new PdfPCell(paragraphCell);
@@ -215,15 +215,15 @@ namespace Stavebni_Denik
         private static BaseFont baseFont = BaseFont.CreateFont(System.Web.HttpContext.Current.Server.MapPath("~/design/fonts/Titillium.otf"), BaseFont.IDENTITY_H, true);
         private static BaseFont baseFontBold = BaseFont.CreateFont(System.Web.HttpContext.Current.Server.MapPath("~/design/fonts/Titillium-Bold.otf"), BaseFont.IDENTITY_H, true);
 
-        private static Font fontSmall = new Font(baseFont, 10, Font.NORMAL, BaseColor.Black);
+        internal static Font fontSmall = new Font(baseFont, 10, Font.NORMAL, BaseColor.Black);
         /// <summary>
         /// Bold comes from the separate bold font file, so the style flag stays NORMAL.
         /// </summary>
-        private static Font fontSmallBold = new Font(baseFontBold, 10, Font.NORMAL, BaseColor.Black);
-        private static Font fontNormal = new Font(baseFont, 12, Font.NORMAL, BaseColor.Black);
-        private static Font fontNormalBold = new Font(baseFontBold, 12, Font.NORMAL, BaseColor.Black);
-        private static Font fontLarger = new Font(baseFont, 24, Font.NORMAL, BaseColor.Black);
-        private static Font fontTitle = new Font(baseFontBold, 36, Font.NORMAL, BaseColor.Black);
+        internal static Font fontSmallBold = new Font(baseFontBold, 10, Font.NORMAL, BaseColor.Black);
+        internal static Font fontNormal = new Font(baseFont, 12, Font.NORMAL, BaseColor.Black);
+        internal static Font fontNormalBold = new Font(baseFontBold, 12, Font.NORMAL, BaseColor.Black);
+        internal static Font fontLarger = new Font(baseFont, 24, Font.NORMAL, BaseColor.Black);
+        internal static Font fontTitle = new Font(baseFontBold, 36, Font.NORMAL, BaseColor.Black);
 
         /// <summary>
         /// Draws the page number and link at the bottom of every page from page 3 on.

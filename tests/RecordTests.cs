@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Stavebni_Denik.Tests;
 
-/// <summary>Signed records, stamps and sharing a diary (diary-record, diary-stamps, diary-views, diary-views-add, views).</summary>
+/// <summary>Signed records, stamps, sharing a diary and its signed export (diary-record, diary-stamps, diary-views, diary-views-add, views, export-diary).</summary>
 public class RecordTests
 {
     const string Pass = "tajne-heslo";
@@ -243,5 +243,68 @@ public class RecordTests
         owner.Post("CloseDiarySubmit", new() { ["CloseDiaryPassword"] = "heslo123" });
         viewers[0].Get("/dashboard/views.aspx");
         Assert.DoesNotContain(diaryName, viewers[0].Text);
+    }
+
+    /// <summary>Sends the export page's form with the .pfx and its password.</summary>
+    static void Export(Browser b, byte[] pfx, string pass = Pass) =>
+        b.Post(null, new() { ["password"] = pass }, new() { ["certificate"] = ("podpis.pfx", "application/x-pkcs12", pfx) });
+
+    static string Run(string program, string arguments)
+    {
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, arguments) { RedirectStandardOutput = true });
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
+
+    [Fact]
+    public void ClosedDiaryExportsAsAPdfSignedWithTheOwnersCertificate()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int diary = DiaryTests.CreateDiary(b, "Bytový dům Vinohrady");
+        AddRecord(b, diary, "Výkop stavební jámy, odvoz zeminy.", Today, Pfx("Jan Novák"));
+        DiaryTests.Close(b, diary);
+
+        b.Get($"/dashboard/export-diary.aspx?id={diary}");
+        Export(b, Pfx("Ing. Karel Dvořák"));
+        Assert.Equal("application/pdf", b.Response.Content.Headers.ContentType.MediaType);
+        string file = Path.GetTempFileName();
+        File.WriteAllBytes(file, b.Response.Content.ReadAsByteArrayAsync().Result);
+        string text = Run("pdftotext", file + " -"), signature = Run("pdfsig", file);
+        Assert.Contains("Bytový dům Vinohrady", text);
+        Assert.Contains("Stavby Brno s.r.o.", text);
+        Assert.Contains("Výkop stavební jámy, odvoz zeminy.", text);
+        Assert.Contains("Signature is Valid.", signature);
+        Assert.Contains("Common Name: Ing. Karel Dvořák", signature);
+    }
+
+    [Fact]
+    public void ExportRefusesABadCertificateWithThePagesMessageAndAnOpenDiary()
+    {
+        var b = new Browser();
+        b.SignUp();
+        int open = DiaryTests.CreateDiary(b, "Hala Hostivař");
+        int closed = DiaryTests.CreateDiary(b, "Sklad Hostivař");
+        DiaryTests.Close(b, closed);
+        b.Get($"/dashboard/export-diary.aspx?id={closed}");
+        var steps = new (byte[] pfx, string pass, string message)[]
+        {
+            (Pfx("Jan Novák"), "spatne-heslo", "Nepodařilo se načíst váš certifikát."),
+            (Pfx("Jan Novák", withKey: false), Pass, "Certifikát neobsahuje soukromý klíč."),
+            (Pfx("Jan Novák", from: 1, to: 30), Pass, "Certifikát zatím není platný."),
+            (Pfx("Jan Novák", from: -30, to: -1), Pass, "Překročena platnost certifikátu."),
+        };
+        foreach (var (pfx, pass, message) in steps)
+        {
+            Export(b, pfx, pass);
+            Assert.Equal("/dashboard/export-diary.aspx", b.Url.AbsolutePath);
+            Assert.Contains(message, b.Text);
+        }
+
+        // the same form sent for a diary that is still open
+        b.Html = b.Html.Replace($"export-diary.ashx?id={closed}", $"export-diary.ashx?id={open}");
+        Export(b, Pfx("Jan Novák"));
+        Assert.Equal("/dashboard/diaries.aspx", b.Url.AbsolutePath);
     }
 }
