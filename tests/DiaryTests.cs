@@ -47,7 +47,7 @@ public class DiaryTests
         return null;
     }
 
-    public static void Close(Browser b, int id)
+    internal static void Close(Browser b, int id)
     {
         b.Get("/dashboard/close-diary.aspx?id=" + id);
         b.Post("CloseDiarySubmit", new() { ["CloseDiaryPassword"] = "heslo123" });
