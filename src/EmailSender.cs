@@ -23,25 +23,28 @@ namespace Stavebni_Denik
         // odeslání emailu pro ověření nového emailu
         public static void SendConfirmEmail(string email, string link)
         {
-            SmtpClient smtpClient = new SmtpClient(ConfigurationManager.AppSettings["EmailSmtp"]);
+            using (SmtpClient smtpClient = new SmtpClient(ConfigurationManager.AppSettings["EmailSmtp"]))
+            {
+                NetworkCredential networkCredential = new NetworkCredential(ConfigurationManager.AppSettings["EmailUsername"], ConfigurationManager.AppSettings["EmailPassword"]);
 
-            NetworkCredential networkCredential = new NetworkCredential(ConfigurationManager.AppSettings["EmailUsername"], ConfigurationManager.AppSettings["EmailPassword"]);
+                // Throws if EmailPort is missing or not an integer.
+                smtpClient.Port = int.Parse(ConfigurationManager.AppSettings["EmailPort"]);
+                smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+                smtpClient.UseDefaultCredentials = false;
+                smtpClient.EnableSsl = true;
+                smtpClient.Credentials = networkCredential;
 
-            // Throws if EmailPort is missing or not an integer.
-            smtpClient.Port = int.Parse(ConfigurationManager.AppSettings["EmailPort"]);
-            smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-            smtpClient.UseDefaultCredentials = false;
-            smtpClient.EnableSsl = true;
-            smtpClient.Credentials = networkCredential;
+                // The sender address is the same setting used as the SMTP login name.
+                using (MailMessage mailMessage = new MailMessage(ConfigurationManager.AppSettings["EmailUsername"], email))
+                {
+                    mailMessage.IsBodyHtml = true;
+                    mailMessage.Subject = "Stavební Deník - dokončení registrace";
+                    mailMessage.Body = confirmEmail.Replace("[email]", email).Replace("[link]", link);
 
-            // The sender address is the same setting used as the SMTP login name.
-            MailMessage mailMessage = new MailMessage(ConfigurationManager.AppSettings["EmailUsername"], email);
-            mailMessage.IsBodyHtml = true;
-            mailMessage.Subject = "Stavební Deník - dokončení registrace";
-            mailMessage.Body = confirmEmail.Replace("[email]", email).Replace("[link]", link);
-
-            // Sends synchronously, and SMTP failures propagate to the caller.
-            smtpClient.Send(mailMessage);
+                    // Sends synchronously, and SMTP failures propagate to the caller.
+                    smtpClient.Send(mailMessage);
+                }
+            }
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Stavebni_Denik
 {
     public class Pdf_test : IHttpHandler
     {
-        private static Diary diary;
+        private Diary diary;
 
         /// <summary>
         /// Builds a fixed sample diary and streams it back as a PDF.

@@ -150,6 +150,12 @@ namespace Stavebni_Denik
 
                         string sanitizedPassword = passwordSecured.ToString();
 
+                        string url = String.Format("http://diary-site.example/confirm-email.aspx?token={0}&email={1}", Server.UrlEncode(emailToken), Server.UrlEncode(Email.Text.Trim()));
+                        string email = Email.Text.Trim();
+
+                        //Email confirm, before the account is stored, so that a failed e-mail leaves no account behind
+                        EmailSender.SendConfirmEmail(email, url);
+
                         //SQL Injection prevention
                         using (SqlConnection conn = new SqlConnection(connectionString))
                         {
@@ -198,12 +204,6 @@ namespace Stavebni_Denik
                                 command.ExecuteNonQuery();
                             }
                         }
-
-                        string url = String.Format("http://diary-site.example/confirm-email.aspx?token={0}&email={1}", Server.UrlEncode(emailToken), Server.UrlEncode(Email.Text.Trim()));
-                        string email = Email.Text.Trim();
-
-                        //Email confirm
-                        EmailSender.SendConfirmEmail(email, url);
 
                         Message.Text = "Byl zaslán potvrzovací email na zadanou emailovou adresu.";
                         Message.Type = Stavebni_Denik.Controls.Message.TypeOption.Hint;

@@ -26,10 +26,10 @@ namespace Stavebni_Denik
         /// </summary>
         public string ConfirmEmail()
         {
-            // Both values come URL-decoded, so they compare against the stored values in plain
-            // form.
-            string token = Server.UrlDecode(HttpContext.Current.Request.QueryString["token"]);
-            string email = Server.UrlDecode(HttpContext.Current.Request.QueryString["email"]);
+            // QueryString has already URL-decoded both values, so they compare against the stored
+            // values in plain form. A missing address finds no account.
+            string token = HttpContext.Current.Request.QueryString["token"];
+            string email = HttpContext.Current.Request.QueryString["email"] ?? string.Empty;
 
             bool ok = false;
             System.Text.StringBuilder msg = new System.Text.StringBuilder();

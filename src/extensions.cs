@@ -32,6 +32,18 @@ namespace Stavebni_Denik
             return sb.ToString();
         }
 
+        /// <summary>
+        /// A random value kept in the user's session. The links that change a diary carry it, so that
+        /// a link made by someone else changes nothing.
+        /// </summary>
+        public static string AntiForgeryToken()
+        {
+            if (HttpContext.Current.Session["token"] == null)
+                HttpContext.Current.Session["token"] = Guid.NewGuid().ToString("N");
+
+            return (string)HttpContext.Current.Session["token"];
+        }
+
         public static int UserID()
         {
             return int.Parse(HttpContext.Current.User.Identity.Name.Split('|').Last());

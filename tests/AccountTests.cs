@@ -62,6 +62,12 @@ public class AccountTests
         Assert.Contains("Vaše emailová adresa je ověřena a registace dokončena.", browser.Text);
         browser.Get(link);
         Assert.Contains("Emailová adresa je již ověřena.", browser.Text);
+
+        // an address with a plus sign comes encoded in the link and is confirmed too
+        string plus = Browser.NewEmail().Replace("@", "+stavba@");
+        browser.Register(plus);
+        browser.Get(Mail.ConfirmationLink(plus));
+        Assert.Contains("Vaše emailová adresa je ověřena a registace dokončena.", browser.Text);
     }
 
     [Fact]

@@ -37,8 +37,13 @@ public class RecordTests
             pfx == null ? null : new() { ["DiaryCertificate$InputFile"] = ("podpis.pfx", "application/x-pkcs12", pfx) });
     }
 
-    static void Follow(Browser b, string hrefPattern) =>
-        b.Get(WebUtility.HtmlDecode(Regex.Match(b.Html, "href=\"([^\"]*" + hrefPattern + "[^\"]*)\"").Groups[1].Value));
+    static string Href(Browser b, string hrefPattern) =>
+        WebUtility.HtmlDecode(Regex.Match(b.Html, "href=\"([^\"]*" + hrefPattern + "[^\"]*)\"").Groups[1].Value);
+
+    static void Follow(Browser b, string hrefPattern) => b.Get(Href(b, hrefPattern));
+
+    /// <summary>The link as someone else could make it: without the token of the owner's session.</summary>
+    static string WithoutToken(string link) => Regex.Replace(link, "&token=[^&]*", "");
 
     static string Unique(string name) => name + string.Concat(Enumerable.Range(0, 8).Select(_ => (char)('a' + Random.Shared.Next(26))));
 
@@ -48,7 +53,7 @@ public class RecordTests
         owner.Get($"/dashboard/diary-views-add.aspx?id={diary}");
         owner.Post("SearchSubmit", new() { ["SearchQuery"] = name });
         int user = int.Parse(Regex.Match(owner.Html, @"diary-views-add\.aspx\?id=\d+&(?:amp;)?user=(\d+)").Groups[1].Value);
-        Follow(owner, "user=" + user + "(?=\")");
+        Follow(owner, "user=" + user + "&");
         return user;
     }
 
@@ -143,7 +148,11 @@ public class RecordTests
         Assert.Contains("razitko.png", b.Text);
         Assert.Contains($"<img src=\"data:image/png;base64,{Convert.ToBase64String(Png)}\" alt=\"razitko.png\" />", b.Html);
 
-        Follow(b, "delete=");
+        string delete = Href(b, "delete=");
+        b.Get(WithoutToken(delete));
+        b.Get($"/dashboard/diary-stamps.aspx?id={diary}");
+        Assert.Contains("razitko.png", b.Text);
+        b.Get(delete);
         Assert.Equal($"/dashboard/diary-stamps.aspx?id={diary}", b.Url.PathAndQuery);
         Assert.Contains("Žádné nahrané soubory.", b.Text);
     }
@@ -178,11 +187,18 @@ public class RecordTests
         owner.Post("SearchSubmit", new() { ["SearchQuery"] = "Eva " + last });
         Assert.Contains($"Eva {last} Přidat", owner.Text);
 
-        Follow(owner, "user=");
+        string add = Href(owner, "user=");
+        owner.Get(WithoutToken(add));
+        Assert.Equal("/dashboard/diaries.aspx", owner.Url.AbsolutePath);
+        owner.Get(add);
         Assert.Equal("/dashboard/diary-views.aspx", owner.Url.AbsolutePath);
         Assert.Contains($"Eva {last} Odebrat", owner.Text);
 
-        Follow(owner, "user=");
+        string remove = Href(owner, "user=");
+        owner.Get(WithoutToken(remove));
+        owner.Get($"/dashboard/diary-views.aspx?id={diary}");
+        Assert.Contains($"Eva {last} Odebrat", owner.Text);
+        owner.Get(remove);
         Assert.Contains("Žádné náhledy do deníku.", owner.Text);
         Assert.DoesNotContain(last, owner.Text);
     }
@@ -201,9 +217,12 @@ public class RecordTests
         owner.Get($"/dashboard/diary-views-add.aspx?id={diary}");
         owner.Post("SearchSubmit", new() { ["SearchQuery"] = ownerLast });
         Assert.Contains("Nic nanelezeno.", owner.Text);
+        owner.Post("SearchSubmit", new() { ["SearchQuery"] = "Novák" });
+        string token = Regex.Match(owner.Html, "token=(\\w+)").Groups[1].Value;
+        Assert.NotEmpty(token);
         foreach (int user in new[] { ownerId, int.MaxValue })
         {
-            owner.Get($"/dashboard/diary-views-add.aspx?id={diary}&user={user}");
+            owner.Get($"/dashboard/diary-views-add.aspx?id={diary}&user={user}&token={token}");
             Assert.Equal("/dashboard/diaries.aspx", owner.Url.AbsolutePath);
         }
         owner.Get($"/dashboard/diary-views.aspx?id={diary}");

@@ -19,6 +19,8 @@ namespace Stavebni_Denik.dashboard {
                 if (isViewOnly) Response.Redirect("/dashboard/diaries.aspx");
 
                 int deleteID;
+                if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
+                    Response.Redirect("/dashboard/diaries.aspx");
                 if (! int.TryParse(System.Web.HttpContext.Current.Request.QueryString["delete"], out deleteID))
                     Response.Redirect("/dashboard/diaries.aspx");
                 
@@ -106,7 +108,7 @@ namespace Stavebni_Denik.dashboard {
                                 sb.AppendLine(String.Format("    <div class=\"image-content\"><img src=\"data:{0};base64,{1}\" alt=\"{2}\" /></div>", System.Web.HttpUtility.HtmlEncode(reader["type"].ToString()), Convert.ToBase64String((byte[])reader["image"]), fileName));
                                 sb.AppendLine("    <div class=\"image-description\">");
                                 if (! isViewOnly) {
-                                    sb.AppendLine(String.Format("        <div class=\"right\"><a class=\"button\" href=\"/dashboard/diary-stamps.aspx?id={0}&delete={1}\"><i class=\"fa fa-trash fa-lg fa-fw\"></i>Odstranit obrázek</a></div>", pageDiary.ID, reader["id"]));
+                                    sb.AppendLine(String.Format("        <div class=\"right\"><a class=\"button\" href=\"/dashboard/diary-stamps.aspx?id={0}&delete={1}&token={2}\"><i class=\"fa fa-trash fa-lg fa-fw\"></i>Odstranit obrázek</a></div>", pageDiary.ID, reader["id"], Extensions.AntiForgeryToken()));
                                 }
                                 sb.AppendLine(String.Format("        <span>{0}</span>", fileName));
                                 sb.AppendLine("        <br style=\"clear:both;\"/>");

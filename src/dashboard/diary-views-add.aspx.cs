@@ -38,6 +38,8 @@ namespace Stavebni_Denik.dashboard {
 
             if (Request.QueryString["user"] != null) {
                 int userID;
+                if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
+                    Response.Redirect("/dashboard/diaries.aspx");
                 if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out userID))
                     Response.Redirect("/dashboard/diaries.aspx");
                 if (!Extensions.UserExists(userID))
@@ -101,7 +103,7 @@ namespace Stavebni_Denik.dashboard {
                                 cell1.Text = System.Web.HttpUtility.HtmlEncode(nameText.ToString());
                                 System.Web.UI.WebControls.TableCell cell2 = new System.Web.UI.WebControls.TableCell();
                                 if (!diaryViews.Contains((int)reader["id"])) {
-                                    cell2.Text = String.Format("<a class=\"button\" href=\"/dashboard/diary-views-add.aspx?id={0}&user={1}\"><i class=\"fa fa-user-plus fa-lg\"></i>Přidat</a>", pageDiary.ID, reader["id"].ToString()); 
+                                    cell2.Text = String.Format("<a class=\"button\" href=\"/dashboard/diary-views-add.aspx?id={0}&user={1}&token={2}\"><i class=\"fa fa-user-plus fa-lg\"></i>Přidat</a>", pageDiary.ID, reader["id"].ToString(), Extensions.AntiForgeryToken()); 
                                 } else {
                                     cell2.Text = "<em>má&nbsp;náhled&nbsp;do&nbsp;deníku</em>";
                                 }

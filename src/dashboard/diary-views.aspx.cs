@@ -17,6 +17,8 @@ namespace Stavebni_Denik.dashboard {
 
             if (Request.QueryString["user"] != null) {
                 int deleteID;
+                if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
+                    Response.Redirect("/dashboard/diaries.aspx");
                 if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out deleteID))
                     Response.Redirect("/dashboard/diaries.aspx");
 
@@ -57,7 +59,7 @@ namespace Stavebni_Denik.dashboard {
                             while (reader.Read()) {
                                 sb.AppendLine("<tr>");
                                 sb.AppendLine(String.Format("<td>{0}</td>", Extensions.UserName((int)reader["user_id"])));
-                                sb.AppendLine(String.Format("<td><a class=\"button\" href=\"/dashboard/diary-views.aspx?id={0}&user={1}\"><i class=\"fa fa-user-times fa-lg\"></i>Odebrat</a></td>", pageDiary.ID, reader["user_id"].ToString()));
+                                sb.AppendLine(String.Format("<td><a class=\"button\" href=\"/dashboard/diary-views.aspx?id={0}&user={1}&token={2}\"><i class=\"fa fa-user-times fa-lg\"></i>Odebrat</a></td>", pageDiary.ID, reader["user_id"].ToString(), Extensions.AntiForgeryToken()));
                                 sb.AppendLine("</tr>");
                             }
                             sb.AppendLine("</table>");

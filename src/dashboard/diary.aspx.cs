@@ -76,7 +76,7 @@ namespace Stavebni_Denik.dashboard
             {
                 // Only the month shown changes. SelectedDate stays untouched, so DiaryRecords
                 // still uses the default latest-ten query.
-                DiaryCalendar.VisibleDate = calendarDates.Last();
+                DiaryCalendar.VisibleDate = calendarDates.Max();
             }
         }
 

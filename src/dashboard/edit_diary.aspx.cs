@@ -115,6 +115,9 @@ namespace Stavebni_Denik.dashboard
             Control field = EditForm.FindControl("Item_0");
             TextBox input = (TextBox)field;
 
+            // Without the item no inputs were made; Page_Load has already said so.
+            if (input == null) return;
+
             if (string.IsNullOrWhiteSpace(input.Text))
             {
                 this.Message.Text = "Nejsou vyplněny požadované položky.";
