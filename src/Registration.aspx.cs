@@ -148,7 +148,7 @@ namespace Stavebni_Denik
                             passwordSecured.Append(hashByte.ToString("x2"));
                         }
 
-                        string sanitizedPassword = passwordSecured.ToString();
+                        string passwordHash = passwordSecured.ToString();
 
                         string url = String.Format("http://diary-site.example/confirm-email.aspx?token={0}&email={1}", Server.UrlEncode(emailToken), Server.UrlEncode(Email.Text.Trim()));
                         string email = Email.Text.Trim();
@@ -184,7 +184,7 @@ namespace Stavebni_Denik
                             {
                                 command.Parameters.AddWithValue("@first_name", FirstName.Text.Trim());
                                 command.Parameters.AddWithValue("@last_name", LastName.Text.Trim());
-                                command.Parameters.AddWithValue("@password", sanitizedPassword);
+                                command.Parameters.AddWithValue("@password", passwordHash);
                                 command.Parameters.AddWithValue("@email", Email.Text.Trim());
                                 command.Parameters.AddWithValue("@salt", salt);
                                 command.Parameters.AddWithValue("@email_confirmed", false);

@@ -120,7 +120,7 @@ namespace Stavebni_Denik.dashboard
                 return;
             }
 
-            string key = controls[0].Text.Trim(), phone = null, participantExtended = null;
+            string value = controls[0].Text.Trim(), phone = null, participantExtended = null;
 
             switch (mode)
             {
@@ -170,7 +170,7 @@ namespace Stavebni_Denik.dashboard
                     command.Parameters.AddWithValue("@diary_id", pageDiary.ID);
                     command.Parameters.AddWithValue("@datetime", DateTime.Now);
                     command.Parameters.AddWithValue("@key", List.SelectedItem.Text.Trim());
-                    command.Parameters.AddWithValue("@value", key);
+                    command.Parameters.AddWithValue("@value", value);
 
                     if (string.IsNullOrWhiteSpace(phone))
                         command.Parameters.AddWithValue("@phone", DBNull.Value);

@@ -19,13 +19,13 @@ namespace Stavebni_Denik.dashboard
         {
             StringBuilder html = new StringBuilder();
 
-            string linkActive = @"
+            string activeQuery = @"
                     SELECT id, created, name, region, village, cadastral
                     FROM Diaries
                     WHERE closed = 0 AND owner = @owner
                     ORDER BY created DESC";
 
-            string linkClosed = @"
+            string closedQuery = @"
                     SELECT id, created, name, region, village, cadastral
                     FROM Diaries
                     WHERE closed = 1 AND owner = @owner
@@ -33,7 +33,7 @@ namespace Stavebni_Denik.dashboard
 
             using (SqlConnection conn = new SqlConnection(connectionString))
             {
-                using (SqlCommand command = new SqlCommand(active ? linkActive : linkClosed, conn))
+                using (SqlCommand command = new SqlCommand(active ? activeQuery : closedQuery, conn))
                 {
                     command.Parameters.AddWithValue("@owner", Extensions.UserID());
 

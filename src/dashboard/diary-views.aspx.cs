@@ -16,10 +16,10 @@ namespace Stavebni_Denik.dashboard {
             Extensions.LoadDiaryInfo(pageDiary);
 
             if (Request.QueryString["user"] != null) {
-                int deleteID;
+                int userID;
                 if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
                     Response.Redirect("/dashboard/diaries.aspx");
-                if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out deleteID))
+                if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out userID))
                     Response.Redirect("/dashboard/diaries.aspx");
 
                 using (SqlConnection con = new SqlConnection(connectionString)) {
@@ -27,7 +27,7 @@ namespace Stavebni_Denik.dashboard {
                         DELETE FROM [Diary_views]
                         WHERE [user_id] = @user_id
                         AND [diary_id] = @diary_id", con)) {
-                        cmd.Parameters.AddWithValue("@user_id", deleteID);
+                        cmd.Parameters.AddWithValue("@user_id", userID);
                         cmd.Parameters.AddWithValue("@diary_id", pageDiary.ID);
 
                         con.Open();

@@ -240,9 +240,8 @@ namespace Stavebni_Denik.dashboard
             sb.AppendLine("    <th></th>");
             sb.AppendLine("</tr>");
 
-            // In practice this flag means "at least one row was written". It drives the
-            // "Nevyplněno" placeholder row, not change highlighting.
-            bool isChanged = false;
+            // Drives the "Nevyplněno" placeholder row.
+            bool anyRowWritten = false;
 
             // Row order follows the order of Extensions.Firms, not the order in the database.
             foreach (string firm in Extensions.Firms)
@@ -254,11 +253,11 @@ namespace Stavebni_Denik.dashboard
                     sb.AppendLine(string.Format("    <td><pre>{0}</pre></td>", HttpUtility.HtmlEncode(detail.Value)));
                     sb.AppendLine(string.Format("    <td class=\"text-right\">{0}</td>", ChangeButtonOrText(detail)));
                     sb.AppendLine("</tr>");
-                    isChanged = true;
+                    anyRowWritten = true;
                 }
             }
 
-            if (!isChanged)
+            if (!anyRowWritten)
             {
                 sb.AppendLine("<tr>");
                 sb.AppendLine("    <td colspan=\"3\"><em>Nevyplněno.</em></td>");
@@ -280,7 +279,7 @@ namespace Stavebni_Denik.dashboard
             sb.AppendLine("    <th></th>");
             sb.AppendLine("</tr>");
 
-            isChanged = false;
+            anyRowWritten = false;
 
             foreach (string person in Extensions.Participants)
             {
@@ -304,11 +303,11 @@ namespace Stavebni_Denik.dashboard
                     sb.AppendLine(string.Format("    <td>{0}</td>", HttpUtility.HtmlEncode(detail.Phone)));
                     sb.AppendLine(string.Format("    <td class=\"text-right\">{0}</td>", ChangeButtonOrText(detail)));
                     sb.AppendLine("</tr>");
-                    isChanged = true;
+                    anyRowWritten = true;
                 }
             }
 
-            if (!isChanged)
+            if (!anyRowWritten)
             {
                 sb.AppendLine("<tr>");
                 sb.AppendLine("    <td colspan=\"5\"><em>Nevyplněno.</em></td>");

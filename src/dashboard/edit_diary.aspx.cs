@@ -21,7 +21,7 @@ namespace Stavebni_Denik.dashboard
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            #region Diary ID and COOKIES¨
+            #region Diary ID
             pageDiary = new Diary();
 
             mode = EditType.Firm;

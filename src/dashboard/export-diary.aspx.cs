@@ -13,7 +13,7 @@ namespace Stavebni_Denik.dashboard
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            #region Diary ID and COOKIES¨
+            #region Diary ID
             pageDiary = new Diary();
 
             pageDiary.ID = Extensions.DiaryOwnerAuthorization("id", "/dashboard/diaries.aspx");
@@ -23,7 +23,7 @@ namespace Stavebni_Denik.dashboard
             Extensions.LoadDiaryInfo(pageDiary);
             #endregion
 
-            #region Diary details
+            #region Error messages
             if (Request.QueryString["error"] == "1")
             {
                 Message.Text = "Nepodařilo se načíst váš certifikát.";

@@ -94,11 +94,11 @@ namespace Stavebni_Denik.dashboard
             TableRow tableRow = new TableRow();
             TableCell tableCell = new TableCell();
 
-            HtmlGenericControl h4 = new HtmlGenericControl(tag);
+            HtmlGenericControl headingControl = new HtmlGenericControl(tag);
 
-            h4.InnerText = heading;
+            headingControl.InnerText = heading;
 
-            tableCell.Controls.Add(h4);
+            tableCell.Controls.Add(headingControl);
             tableRow.Controls.Add(tableCell);
 
             DiaryTable.Rows.Add(tableRow);
