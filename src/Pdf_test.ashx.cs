@@ -42,14 +42,14 @@ namespace Stavebni_Denik
             // Created is set here but not printed by GeneratePDF.
             diary.Created = DateTime.Now;
 
-            MemoryStream ws = GeneratePDF();
+            MemoryStream pdf = GeneratePDF();
 
             context.Response.ContentType = "application/pdf";
             // GetBuffer can be longer than the data written, so only Length bytes are sent.
-            context.Response.OutputStream.Write(ws.GetBuffer(), 0, (int)ws.Length);
+            context.Response.OutputStream.Write(pdf.GetBuffer(), 0, (int)pdf.Length);
             context.Response.OutputStream.Flush();
             context.Response.OutputStream.Close();
-            ws.Close();
+            pdf.Close();
         }
 
         /// <summary>
@@ -58,11 +58,11 @@ namespace Stavebni_Denik
         /// </summary>
         private MemoryStream GeneratePDF()
         {
-            MemoryStream Output = new MemoryStream();
+            MemoryStream output = new MemoryStream();
             // The 200pt top margin pushes the title down on page 1 only. The other margins are 1.5
             // cm each.
             Document document = new Document(PageSize.A4, PageMargins.Left, PageMargins.Right, 200f, PageMargins.Bottom);
-            PdfWriter writer = PdfWriter.GetInstance(document, Output);
+            PdfWriter writer = PdfWriter.GetInstance(document, output);
             document.Open();
 
             // Registered after Open. OnEndPage still fires for page 1, but the footer skips it
@@ -109,17 +109,17 @@ namespace Stavebni_Denik
             table.SpacingAfter = 24f;
             table.WidthPercentage = 100;
 
-            table.AddCell(MyCell("Název stavby", fontSmallBold));
-            table.AddCell(MyCell(diary.Name, fontSmall));
+            table.AddCell(Cell("Název stavby", fontSmallBold));
+            table.AddCell(Cell(diary.Name, fontSmall));
 
-            table.AddCell(MyCell("Kraj", fontSmallBold));
-            table.AddCell(MyCell(diary.Region, fontSmall));
+            table.AddCell(Cell("Kraj", fontSmallBold));
+            table.AddCell(Cell(diary.Region, fontSmall));
 
-            table.AddCell(MyCell("Obec", fontSmallBold));
-            table.AddCell(MyCell(diary.Village, fontSmall));
+            table.AddCell(Cell("Obec", fontSmallBold));
+            table.AddCell(Cell(diary.Village, fontSmall));
 
-            table.AddCell(MyCell("Katastrální území", fontSmallBold));
-            table.AddCell(MyCell(diary.Cadastral, fontSmall));
+            table.AddCell(Cell("Katastrální území", fontSmallBold));
+            table.AddCell(Cell(diary.Cadastral, fontSmall));
 
             document.Add(table);
 
@@ -131,16 +131,16 @@ namespace Stavebni_Denik
             table2.WidthPercentage = 100;
             table2.DefaultCell.MinimumHeight = 28;
 
-            table2.AddCell(MyCell("", fontSmallBold));
-            table2.AddCell(MyCell("Jméno", fontSmallBold));
-            table2.AddCell(MyCell("Adresa", fontSmallBold));
-            table2.AddCell(MyCell("Telefon", fontSmallBold));
+            table2.AddCell(Cell("", fontSmallBold));
+            table2.AddCell(Cell("Jméno", fontSmallBold));
+            table2.AddCell(Cell("Adresa", fontSmallBold));
+            table2.AddCell(Cell("Telefon", fontSmallBold));
 
             String[] labels = { "Investor", "Technický (stavební) dozor", "Stálý", "Občasný", "Generální dodavatel", "Dodavatel stavební části", "Dodavatel technologické části", "Poddodavatel", "Hlavní stavbyvedoucí", "Generální projektant", "Odpovědný projektant", "Autorský dozor" };
 
             // Runs across all labels, so label i uses fields 3i to 3i+2. For example, the third
             // label takes fields 6, 7 and 8.
-            int ikont = 0;
+            int fieldIndex = 0;
 
             // The trailing ';' leaves one extra, whitespace-only element at the end, which is
             // never read. The leading newline and indentation stick to the first field and are
@@ -149,13 +149,13 @@ namespace Stavebni_Denik
 
             for (int i = 0; i < labels.Length; i++)
             {
-                table2.AddCell(MyCell(labels[i], fontSmallBold));
+                table2.AddCell(Cell(labels[i], fontSmallBold));
 
                 // Exactly three cells per label keep the 4-column rows aligned: one label plus
                 // name, address and phone.
                 for (int j = 0; j < 3; j++)
                 {
-                    table2.AddCell(MyCell(values[ikont++].Trim(), fontSmall));
+                    table2.AddCell(Cell(values[fieldIndex++].Trim(), fontSmall));
                 }
             }
 
@@ -192,13 +192,13 @@ namespace Stavebni_Denik
             document.Close();
 
             // The stream is returned open. The caller reads it via GetBuffer and closes it.
-            return Output;
+            return output;
         }
 
         /// <summary>
         /// All table cells share 8pt padding and vertical centring.
         /// </summary>
-        internal static PdfPCell MyCell(string text, Font font)
+        internal static PdfPCell Cell(string text, Font font)
         {
             Paragraph paragraphCell = new Paragraph(text, font);
             PdfPCell cell = new PdfPCell(paragraphCell);

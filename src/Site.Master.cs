@@ -23,13 +23,13 @@ namespace Stavebni_Denik
         {
             StringBuilder user = new StringBuilder();
 
-            IPrincipal luser = HttpContext.Current.User;
+            IPrincipal currentUser = HttpContext.Current.User;
 
-            if (luser.Identity.IsAuthenticated)
+            if (currentUser.Identity.IsAuthenticated)
             {
-                string luserName = luser.Identity.Name.Substring(0, luser.Identity.Name.LastIndexOf('|'));
+                string currentUserName = currentUser.Identity.Name.Substring(0, currentUser.Identity.Name.LastIndexOf('|'));
                 user.AppendLine(String.Format("<a href=\"/dashboard/user.aspx\"><i class=\"fa fa-user\"></i>{0}</a>" +
-                    "<a href=\"/signout.ashx\"><i class=\"fa fa-sign-out\"></i>odhlásit se</a>", HttpUtility.HtmlEncode(luserName)));
+                    "<a href=\"/signout.ashx\"><i class=\"fa fa-sign-out\"></i>odhlásit se</a>", HttpUtility.HtmlEncode(currentUserName)));
             }
             else
             {

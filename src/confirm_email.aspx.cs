@@ -34,28 +34,28 @@ namespace Stavebni_Denik
             bool ok = false;
             System.Text.StringBuilder msg = new System.Text.StringBuilder();
 
-            using (SqlConnection c = new SqlConnection(connectionString))
+            using (SqlConnection connection = new SqlConnection(connectionString))
             {
-                using (SqlCommand cmd = new SqlCommand("SELECT email, email_confirmed, email_token FROM users WHERE email = @email", c))
+                using (SqlCommand cmd = new SqlCommand("SELECT email, email_confirmed, email_token FROM users WHERE email = @email", connection))
                 {
                     cmd.Parameters.AddWithValue("@email", email);
 
-                    c.Open();
-                    using (SqlDataReader dr = cmd.ExecuteReader())
+                    connection.Open();
+                    using (SqlDataReader reader = cmd.ExecuteReader())
                     {
                         // No row for the address produces only the "account not found" message.
-                        if (dr.HasRows)
+                        if (reader.HasRows)
                         {
                             // Each matching row appends its own message, so several rows for one
                             // address give several paragraphs.
-                            while (dr.Read())
+                            while (reader.Read())
                             {
                                 // An already confirmed row is never re-checked against the token.
-                                if ((bool)dr["email_confirmed"] == false)
+                                if ((bool)reader["email_confirmed"] == false)
                                 {
                                     // Both the email and the stored token must match exactly
                                     // before the address counts as confirmed.
-                                    if (dr["email"].ToString() == email && dr["email_token"].ToString() == token)
+                                    if (reader["email"].ToString() == email && reader["email_token"].ToString() == token)
                                     {
                                         ok = true;
                                     }
@@ -82,15 +82,15 @@ namespace Stavebni_Denik
             // row passed the check.
             if (ok)
             {
-                using (SqlConnection c = new SqlConnection(connectionString))
+                using (SqlConnection connection = new SqlConnection(connectionString))
                 {
                     // Sets the flag on every row with this address, not just the one that matched.
-                    using (SqlCommand cmd = new SqlCommand("UPDATE [users] SET [email_confirmed] = @email_confirmed WHERE [email] = @email", c))
+                    using (SqlCommand cmd = new SqlCommand("UPDATE [users] SET [email_confirmed] = @email_confirmed WHERE [email] = @email", connection))
                     {
                         cmd.Parameters.AddWithValue("@email_confirmed", true);
                         cmd.Parameters.AddWithValue("@email", email);
 
-                        c.Open();
+                        connection.Open();
                         cmd.ExecuteNonQuery();
                     }
                 }

@@ -76,7 +76,7 @@ namespace Stavebni_Denik.dashboard
                 }
             }
         }
-        void AddTableInput(string value, string placeholder, TextBoxMode mode, string ID)
+        void AddTableInput(string value, string placeholder, TextBoxMode textBoxMode, string ID)
         {
             TableRow row = new TableRow();
             TableCell cell = new TableCell();
@@ -84,10 +84,10 @@ namespace Stavebni_Denik.dashboard
             box.Text = value;
             box.ID = ID;
             box.AutoCompleteType = AutoCompleteType.None;
-            box.TextMode = mode;
+            box.TextMode = textBoxMode;
             box.Attributes.Add("placeholder", placeholder);
 
-            if (mode == TextBoxMode.MultiLine)
+            if (textBoxMode == TextBoxMode.MultiLine)
             {
                 box.Rows = 6;
             }

@@ -92,14 +92,14 @@ namespace Stavebni_Denik.dashboard {
                     RSACryptoServiceProvider privateKey = certificate.PrivateKey as RSACryptoServiceProvider;
                     RSACryptoServiceProvider publicKey = certificate.PublicKey.Key as RSACryptoServiceProvider;
 
-                    string SHA_ALG = "SHA1";
+                    string hashAlgorithm = "SHA1";
                     byte[] dataToSign = Encoding.UTF8.GetBytes(DiaryRecord.Text);
                     SHA1CryptoServiceProvider sha = new SHA1CryptoServiceProvider();
-                    byte[] HashedData = sha.ComputeHash(dataToSign);
+                    byte[] hashedData = sha.ComputeHash(dataToSign);
 
-                    RSAPKCS1SignatureFormatter RSAFormatter = new RSAPKCS1SignatureFormatter(privateKey);
-                    RSAFormatter.SetHashAlgorithm(SHA_ALG);
-                    byte[] signedHashValue = RSAFormatter.CreateSignature(HashedData);
+                    RSAPKCS1SignatureFormatter formatter = new RSAPKCS1SignatureFormatter(privateKey);
+                    formatter.SetHashAlgorithm(hashAlgorithm);
+                    byte[] signedHashValue = formatter.CreateSignature(hashedData);
 
                     string publicKeyXml = publicKey.ToXmlString(includePrivateParameters: false);
 

@@ -46,12 +46,12 @@ namespace Stavebni_Denik.dashboard {
         protected void SubmitFile_Click(object sender, EventArgs e) {
             if (isViewOnly) Response.Redirect("/dashboard/diaries.aspx");
 
-            System.Web.HttpPostedFile File = UploadFile.PostedFile;
-            string FileName = File.FileName;
-            string FileType = File.ContentType;
-            if (File.ContentLength < 1000000) {
-                if (FileType.ToLower() == "image/jpeg" || FileType.ToLower() == "image/png" || FileType.ToLower() == "image/bmp") {
-                    using (System.IO.Stream fs = File.InputStream) {
+            System.Web.HttpPostedFile file = UploadFile.PostedFile;
+            string fileName = file.FileName;
+            string fileType = file.ContentType;
+            if (file.ContentLength < 1000000) {
+                if (fileType.ToLower() == "image/jpeg" || fileType.ToLower() == "image/png" || fileType.ToLower() == "image/bmp") {
+                    using (System.IO.Stream fs = file.InputStream) {
                         using (System.IO.BinaryReader br = new System.IO.BinaryReader(fs)) {
                             byte[] bytes = br.ReadBytes((Int32)fs.Length);
                             using (SqlConnection con = new SqlConnection(connectionString)) {
@@ -68,9 +68,9 @@ namespace Stavebni_Denik.dashboard {
                                     ,@type)
                                 ", con)) {
                                     cmd.Parameters.AddWithValue("@diary_id", pageDiary.ID);
-                                    cmd.Parameters.AddWithValue("@filename", FileName);
+                                    cmd.Parameters.AddWithValue("@filename", fileName);
                                     cmd.Parameters.AddWithValue("@image", bytes);
-                                    cmd.Parameters.AddWithValue("@type", FileType.ToLower());
+                                    cmd.Parameters.AddWithValue("@type", fileType.ToLower());
 
                                     con.Open();
                                     cmd.ExecuteNonQuery();

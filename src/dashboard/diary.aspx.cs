@@ -197,18 +197,18 @@ namespace Stavebni_Denik.dashboard
             rsaCSP.FromXmlString(publicKeyXML);
 
             //Hash text with specific algorithm
-            string HashAlgorithm = "SHA1";
+            string hashAlgorithm = "SHA1";
             SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
 
-            byte[] ByteText = Encoding.UTF8.GetBytes(text);
-            byte[] hashedText = sha1.ComputeHash(ByteText);
+            byte[] textBytes = Encoding.UTF8.GetBytes(text);
+            byte[] hashedText = sha1.ComputeHash(textBytes);
 
-            RSAPKCS1SignatureDeformatter RSADeformatter = new RSAPKCS1SignatureDeformatter(rsaCSP);
+            RSAPKCS1SignatureDeformatter deformatter = new RSAPKCS1SignatureDeformatter(rsaCSP);
             // The hash algorithm named here must match the one used in ComputeHash above, because
             // the deformatter checks the supplied hash under this algorithm.
-            RSADeformatter.SetHashAlgorithm(HashAlgorithm);
+            deformatter.SetHashAlgorithm(hashAlgorithm);
 
-            if (RSADeformatter.VerifySignature(hashedText, signedHash))
+            if (deformatter.VerifySignature(hashedText, signedHash))
             {
                 return "<i class=\"fa fa-fw fa-check\"></i><span>Digitální podpis je v pořádku</span>";
             }

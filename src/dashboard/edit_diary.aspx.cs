@@ -221,7 +221,7 @@ namespace Stavebni_Denik.dashboard
             Response.Redirect(string.Format("/dashboard/diary.aspx?id={0}#changes-participants", pageDiary.ID));
         }
 
-        private void AddTableInput(string value, string placeholder, TextBoxMode mode, string ID)
+        private void AddTableInput(string value, string placeholder, TextBoxMode textBoxMode, string ID)
         {
             TableRow tableRow = new TableRow();
             TableCell tableCell = new TableCell();
@@ -231,10 +231,10 @@ namespace Stavebni_Denik.dashboard
             textBox.Text = value;
             textBox.ID = ID;
             textBox.AutoCompleteType = AutoCompleteType.None;
-            textBox.TextMode = mode;
+            textBox.TextMode = textBoxMode;
             textBox.Attributes.Add("placeholder", placeholder);
 
-            if (mode == TextBoxMode.MultiLine)
+            if (textBoxMode == TextBoxMode.MultiLine)
             {
                 textBox.Rows = 6;
             }

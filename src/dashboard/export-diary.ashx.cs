@@ -122,21 +122,21 @@ namespace Stavebni_Denik.dashboard
             table.SetWidths(new int[] { 1, 3 });
             string[] identification = { "Název stavby", diary.Name, "Kraj", diary.Region, "Obec", diary.Village, "Katastrální území", diary.Cadastral };
             for (int i = 0; i < identification.Length; i++)
-                table.AddCell(MyCell(identification[i], i % 2 == 0 ? fontSmallBold : fontSmall));
+                table.AddCell(Cell(identification[i], i % 2 == 0 ? fontSmallBold : fontSmall));
             document.Add(table);
 
             document.Add(Heading("Zúčastněné strany"));
             PdfPTable parties = Table(4);
             foreach (string header in new[] { "", "Jméno, obchodní firma", "Rozsah oprávnění a odpovědnosti", "Telefon" })
-                parties.AddCell(MyCell(header, fontSmallBold));
+                parties.AddCell(Cell(header, fontSmallBold));
             foreach (string key in Extensions.Firms.Concat(Extensions.Participants))
             {
                 foreach (DiaryDetail detail in Current(details, key))
                 {
-                    parties.AddCell(MyCell(detail.Key, fontSmallBold));
-                    parties.AddCell(MyCell(detail.Value, fontSmall));
-                    parties.AddCell(MyCell(detail.ValueExtended, fontSmall));
-                    parties.AddCell(MyCell(detail.Phone, fontSmall));
+                    parties.AddCell(Cell(detail.Key, fontSmallBold));
+                    parties.AddCell(Cell(detail.Value, fontSmall));
+                    parties.AddCell(Cell(detail.ValueExtended, fontSmall));
+                    parties.AddCell(Cell(detail.Phone, fontSmall));
                 }
             }
             document.Add(parties);
@@ -146,7 +146,7 @@ namespace Stavebni_Denik.dashboard
                 document.Add(Heading(section[1]));
                 PdfPTable list = Table(1);
                 foreach (DiaryDetail detail in Current(details, section[0]))
-                    list.AddCell(MyCell(detail.Value, fontSmall));
+                    list.AddCell(Cell(detail.Value, fontSmall));
                 document.Add(list);
             }
 
