@@ -212,8 +212,8 @@ namespace Stavebni_Denik
         /// reader's installed fonts. The fonts load once at type initialisation, which needs a live
         /// HttpContext on first use.
         /// </summary>
-        private static BaseFont baseFont = BaseFont.CreateFont(System.Web.HttpContext.Current.Server.MapPath("~/design/fonts/Titillium.otf"), BaseFont.IDENTITY_H, true);
-        private static BaseFont baseFontBold = BaseFont.CreateFont(System.Web.HttpContext.Current.Server.MapPath("~/design/fonts/Titillium-Bold.otf"), BaseFont.IDENTITY_H, true);
+        private static BaseFont baseFont = BaseFont.CreateFont(HttpContext.Current.Server.MapPath("~/design/fonts/Titillium.otf"), BaseFont.IDENTITY_H, true);
+        private static BaseFont baseFontBold = BaseFont.CreateFont(HttpContext.Current.Server.MapPath("~/design/fonts/Titillium-Bold.otf"), BaseFont.IDENTITY_H, true);
 
         internal static Font fontSmall = new Font(baseFont, 10, Font.NORMAL, BaseColor.Black);
         /// <summary>

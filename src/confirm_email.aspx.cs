@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -32,7 +33,7 @@ namespace Stavebni_Denik
             string email = HttpContext.Current.Request.QueryString["email"] ?? string.Empty;
 
             bool ok = false;
-            System.Text.StringBuilder msg = new System.Text.StringBuilder();
+            StringBuilder msg = new StringBuilder();
 
             using (SqlConnection connection = new SqlConnection(connectionString))
             {

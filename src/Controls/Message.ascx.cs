@@ -17,7 +17,7 @@ namespace Stavebni_Denik.Controls
         {
             // The handler is attached on every load so the label is filled in PreRender, after
             // click handlers have set Text and Type.
-            Message_body.PreRender += new EventHandler(Message_body_PreRender);
+            Message_body.PreRender += Message_body_PreRender;
         }
 
         private void Message_body_PreRender(object sender, EventArgs e)

@@ -21,7 +21,7 @@ namespace Stavebni_Denik.dashboard {
                 int deleteID;
                 if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
                     Response.Redirect("/dashboard/diaries.aspx");
-                if (! int.TryParse(System.Web.HttpContext.Current.Request.QueryString["delete"], out deleteID))
+                if (! int.TryParse(Request.QueryString["delete"], out deleteID))
                     Response.Redirect("/dashboard/diaries.aspx");
                 
                 Extensions.DiaryOwnerAuthorization("id", "/dashboard/diaries.aspx");

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data.SqlClient;
+using System.Text;
+using System.Web.UI.WebControls;
 using Stavebni_Denik.Controls;
 
 namespace Stavebni_Denik.dashboard {
@@ -40,7 +42,7 @@ namespace Stavebni_Denik.dashboard {
                 int userID;
                 if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
                     Response.Redirect("/dashboard/diaries.aspx");
-                if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out userID))
+                if (!int.TryParse(Request.QueryString["user"], out userID))
                     Response.Redirect("/dashboard/diaries.aspx");
                 if (!Extensions.UserExists(userID))
                     Response.Redirect("/dashboard/diaries.aspx");
@@ -88,20 +90,20 @@ namespace Stavebni_Denik.dashboard {
                     con.Open();
                     using (SqlDataReader reader = cmd.ExecuteReader()) {
                         if (reader.HasRows) {
-                            System.Web.UI.WebControls.TableRow headerRow = new System.Web.UI.WebControls.TableRow();
-                            headerRow.Cells.Add(new System.Web.UI.WebControls.TableHeaderCell() { Text = "Výsledek hledání" });
-                            headerRow.Cells.Add(new System.Web.UI.WebControls.TableHeaderCell() { Text = "" });
+                            TableRow headerRow = new TableRow();
+                            headerRow.Cells.Add(new TableHeaderCell() { Text = "Výsledek hledání" });
+                            headerRow.Cells.Add(new TableHeaderCell() { Text = "" });
                             SearchResults.Rows.Add(headerRow);
                             while (reader.Read()) {
                                 SearchLabel.Visible = false;
-                                System.Web.UI.WebControls.TableRow row = new System.Web.UI.WebControls.TableRow();
-                                System.Web.UI.WebControls.TableCell cell1 = new System.Web.UI.WebControls.TableCell();
-                                System.Text.StringBuilder nameText = new System.Text.StringBuilder();
+                                TableRow row = new TableRow();
+                                TableCell cell1 = new TableCell();
+                                StringBuilder nameText = new StringBuilder();
                                 if (reader["degree_prefix"] != DBNull.Value) nameText.Append(String.Format("{0} ", reader["degree_prefix"].ToString()));
                                 nameText.Append(String.Format("{0} {1}", reader["first_name"].ToString(), reader["last_name"].ToString()));
                                 if (reader["degree_append"] != DBNull.Value) nameText.Append(String.Format(", {0}", reader["degree_append"].ToString()));
                                 cell1.Text = System.Web.HttpUtility.HtmlEncode(nameText.ToString());
-                                System.Web.UI.WebControls.TableCell cell2 = new System.Web.UI.WebControls.TableCell();
+                                TableCell cell2 = new TableCell();
                                 if (!diaryViews.Contains((int)reader["id"])) {
                                     cell2.Text = String.Format("<a class=\"button\" href=\"/dashboard/diary-views-add.aspx?id={0}&user={1}&token={2}\"><i class=\"fa fa-user-plus fa-lg\"></i>Přidat</a>", pageDiary.ID, reader["id"].ToString(), Extensions.AntiForgeryToken()); 
                                 } else {

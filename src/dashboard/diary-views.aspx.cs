@@ -19,7 +19,7 @@ namespace Stavebni_Denik.dashboard {
                 int userID;
                 if (Request.QueryString["token"] != Extensions.AntiForgeryToken())
                     Response.Redirect("/dashboard/diaries.aspx");
-                if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["user"], out userID))
+                if (!int.TryParse(Request.QueryString["user"], out userID))
                     Response.Redirect("/dashboard/diaries.aspx");
 
                 using (SqlConnection con = new SqlConnection(connectionString)) {

@@ -362,7 +362,7 @@ namespace Stavebni_Denik.dashboard
                     //Add new values
                     sb.AppendLine("    <td class=\"text-top\">");
 
-                    sb.Append(ChangeHtml(detail.Key, detail.Value, detail.Phone, detail.ValueExtended)); ;
+                    sb.Append(ChangeHtml(detail.Key, detail.Value, detail.Phone, detail.ValueExtended));
 
                     sb.AppendLine("    </td>");
 
@@ -574,7 +574,7 @@ namespace Stavebni_Denik.dashboard
                 sb.Append("<hr/><strong>Rozsah oprávnění a odpovědnosti</strong><br/>");
                 if (!string.IsNullOrEmpty(value_extended))
                 {
-                    sb.Append(string.Format("{0}", HttpUtility.HtmlEncode(value_extended)));
+                    sb.Append(HttpUtility.HtmlEncode(value_extended));
                 }
                 else
                 {
@@ -588,7 +588,7 @@ namespace Stavebni_Denik.dashboard
                 sb.Append("<hr/><strong>Telefon</strong><br/>");
                 if (!string.IsNullOrEmpty(phone))
                 {
-                    sb.Append(string.Format("{0}", HttpUtility.HtmlEncode(phone)));
+                    sb.Append(HttpUtility.HtmlEncode(phone));
                 }
                 else
                 {

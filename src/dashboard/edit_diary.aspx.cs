@@ -112,8 +112,7 @@ namespace Stavebni_Denik.dashboard
 
         protected void SubmitEditDiary_Click(object sender, EventArgs e)
         {
-            Control field = EditForm.FindControl("Item_0");
-            TextBox input = (TextBox)field;
+            TextBox input = (TextBox)EditForm.FindControl("Item_0");
 
             // Without the item no inputs were made; Page_Load has already said so.
             if (input == null) return;
@@ -132,13 +131,11 @@ namespace Stavebni_Denik.dashboard
             switch (mode)
             {
                 case EditType.Participant:
-                    field = EditForm.FindControl("Item_1");
-                    input = (TextBox)field;
+                    input = (TextBox)EditForm.FindControl("Item_1");
                     phone = input.Text.Trim();
                     break;
                 case EditType.ParticipantExtended:
-                    field = EditForm.FindControl("Item_1");
-                    input = (TextBox)field;
+                    input = (TextBox)EditForm.FindControl("Item_1");
                     extVal = input.Text.Trim();
                     if (string.IsNullOrWhiteSpace(input.Text))
                     {
@@ -147,8 +144,7 @@ namespace Stavebni_Denik.dashboard
                         return;
                     }
 
-                    field = EditForm.FindControl("Item_2");
-                    input = (TextBox)field;
+                    input = (TextBox)EditForm.FindControl("Item_2");
                     phone = input.Text.Trim();
                     break;
             }

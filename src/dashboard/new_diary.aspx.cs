@@ -215,7 +215,6 @@ namespace Stavebni_Denik.dashboard
 
             List<DiaryDetail> diaryData = new List<DiaryDetail>();
 
-            Control field;
             TextBox input;
 
             bool valid = true;
@@ -224,23 +223,20 @@ namespace Stavebni_Denik.dashboard
 
             for (int i = 0; i <= addedContractors; i++)
             {
-                field = DiaryForm.FindControl(string.Format("Contractor_{0}", i));
-                input = (TextBox)field;
+                input = (TextBox)DiaryForm.FindControl(string.Format("Contractor_{0}", i));
                 if (!string.IsNullOrWhiteSpace(input.Text))
                 {
                     diaryData.Add(new DiaryDetail("Zhotovitel", input.Text.Trim(), string.Empty, string.Empty));
                 }
             }
 
-            field = DiaryForm.FindControl("Investor");
-            input = (TextBox)field;
+            input = (TextBox)DiaryForm.FindControl("Investor");
             if (!string.IsNullOrWhiteSpace(input.Text))
             {
                 diaryData.Add(new DiaryDetail("Investor", input.Text.Trim(), string.Empty, string.Empty));
             }
 
-            field = DiaryForm.FindControl("Designer");
-            input = (TextBox)field;
+            input = (TextBox)DiaryForm.FindControl("Designer");
             if (!string.IsNullOrWhiteSpace(input.Text))
             {
                 diaryData.Add(new DiaryDetail("Projektant", input.Text.Trim(), string.Empty, string.Empty));
@@ -248,8 +244,7 @@ namespace Stavebni_Denik.dashboard
 
             for (int i = 0; i <= addedSubcontractors; i++)
             {
-                field = DiaryForm.FindControl(string.Format("Subcontractor_{0}", i));
-                input = (TextBox)field;
+                input = (TextBox)DiaryForm.FindControl(string.Format("Subcontractor_{0}", i));
                 if (!string.IsNullOrWhiteSpace(input.Text))
                 {
                     diaryData.Add(new DiaryDetail("Poddodavatel", input.Text.Trim(), string.Empty, string.Empty));
@@ -262,18 +257,15 @@ namespace Stavebni_Denik.dashboard
 
             for (int i = 0; i < participantID; i++)
             {
-                field = DiaryForm.FindControl(string.Format("Participant_{0}_key", i));
-                HiddenField key = (HiddenField)field;
+                HiddenField key = (HiddenField)DiaryForm.FindControl(string.Format("Participant_{0}_key", i));
 
-                field = DiaryForm.FindControl(string.Format("Participant_{0}_value", i));
-                input = (TextBox)field;
+                input = (TextBox)DiaryForm.FindControl(string.Format("Participant_{0}_value", i));
 
                 string extVal = string.Empty;
 
                 if (key.Value == "Stavbyvedoucí" || key.Value == "Stavební dozor")
                 {
-                    field = DiaryForm.FindControl(string.Format("Participant_{0}_value_extended", i));
-                    TextBox extInput = (TextBox) field;
+                    TextBox extInput = (TextBox)DiaryForm.FindControl(string.Format("Participant_{0}_value_extended", i));
                     extVal = extInput.Text.Trim();
 
                     if (!string.IsNullOrWhiteSpace(input.Text))
@@ -288,8 +280,7 @@ namespace Stavebni_Denik.dashboard
                     }
                 }
 
-                field = DiaryForm.FindControl(string.Format("Participant_{0}_phone", i));
-                TextBox phone = (TextBox)field;
+                TextBox phone = (TextBox)DiaryForm.FindControl(string.Format("Participant_{0}_phone", i));
 
                 if (!string.IsNullOrWhiteSpace(input.Text))
                 {
@@ -301,8 +292,7 @@ namespace Stavebni_Denik.dashboard
 
             #region Documentation
 
-            field = DiaryForm.FindControl("ProjectDocumentation");
-            input = (TextBox)field;
+            input = (TextBox)DiaryForm.FindControl("ProjectDocumentation");
             if (!string.IsNullOrWhiteSpace(input.Text))
             {
                 diaryData.Add(new DiaryDetail("Dokumentace", input.Text.Trim(), string.Empty, string.Empty));
@@ -317,8 +307,7 @@ namespace Stavebni_Denik.dashboard
 
             for (int i = 0; i <= addedDocuments; i++)
             {
-                field = DiaryForm.FindControl(string.Format("Document_{0}", i));
-                input = (TextBox)field;
+                input = (TextBox)DiaryForm.FindControl(string.Format("Document_{0}", i));
                 if (!string.IsNullOrWhiteSpace(input.Text))
                 {
                     diaryData.Add(new DiaryDetail("Dokument", input.Text.Trim(), string.Empty, string.Empty));
